@@ -104,7 +104,7 @@ namespace UnityEngine.Networking
             connected = false;
         }
 
-        public virtual bool Send(short msgType, MessageBase msg)
+        public bool Send(short msgType, MessageBase msg)
         {
             var body = new NetworkWriter();
             msg.Serialize(body);
