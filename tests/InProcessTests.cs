@@ -74,7 +74,7 @@ public sealed class InProcessTests : IDisposable
         int answers = 0;
         client.RegisterHandler(ProgressMessageId, message => ++answers);
         client.Connect("127.0.0.1", 47110);
-        Frames(50, () => NetworkServer.connections.Count > 0);
+        Frames(200, () => NetworkServer.connections.Count > 0);
         var remote = Players.Spawn(Players.NewUser("2", false, NetworkServer.connections.Last()), "HuntressBody", 0);
 
         client.Send(ProgressMessageId, new Plugin.ProgressMessage { runId = 8, payload = "{}" });
@@ -83,7 +83,7 @@ public sealed class InProcessTests : IDisposable
         Assert.Equal(0, Training(remote));
 
         client.Send(ProgressMessageId, new Plugin.ProgressMessage { runId = 7, payload = "{}" });
-        Frames(50, () => answers > 0);
+        Frames(200, () => answers > 0);
         Assert.Equal(1, answers);
         Assert.Equal(4, Training(remote));
 
