@@ -29,7 +29,7 @@ namespace ProperSave
         }
 
         public static SaveFile Read(string path)
-            => new SaveFile { moddedData = (JObject)JObject.Parse(File.ReadAllText(path))["ModdedData"] ?? new JObject() };
+            => new SaveFile { moddedData = (JObject)JObject.Parse(File.ReadAllText(path))["ModdedData"] };
     }
 
     public static class Loading
