@@ -210,13 +210,13 @@ namespace DbzProperSave
             // While a restore for this run is unfinished, the saved values stand in for the live
             // ones. A save taken mid-restore therefore keeps the loaded progress instead of reset
             // state.
-            bool restored = pending != null && restoringRun == Run.instance && pending.body == snapshot.body;
+            bool restoring = pending != null && restoringRun == Run.instance && pending.body == snapshot.body;
             var component = master.GetComponent<CustomDataHandler>();
             // Client uploads pass false because the host reads training from the master's
             // CustomDataHandler itself.
-            snapshot.training = includeTraining ? (restored && !trainingRestored
+            snapshot.training = includeTraining ? (restoring && !trainingRestored
                 ? pending.training : (component ? component.Get(TrainingKey, 0) : 0)) : 0;
-            if (restored && !masteryRestored)
+            if (restoring && !masteryRestored)
             {
                 snapshot.forms = pending.forms;
             }
@@ -546,11 +546,11 @@ namespace DbzProperSave
             trainingRestored = false;
         }
 
-        private static string Serialize<T>(T snapshot)
+        private static string Serialize<T>(T value)
         {
             using (var stream = new MemoryStream())
             {
-                new DataContractJsonSerializer(typeof(T)).WriteObject(stream, snapshot);
+                new DataContractJsonSerializer(typeof(T)).WriteObject(stream, value);
                 return Encoding.UTF8.GetString(stream.ToArray());
             }
         }
