@@ -37,18 +37,18 @@ string Option(string name) => options.TryGetValue(name, out var value) ? value :
 string id = Option("--id") ?? "1";
 int training = int.Parse(Option("--training") ?? "0");
 
-// 1. BepInEx adds the plug-in to its game object.
+// BepInEx adds the plug-in to its game object.
 var plugin = new GameObject("BepInEx_Manager").AddComponent<Plugin>();
-// 2. The King mods fill the bank.
+// The King mods fill the bank.
 TransformationBank.AddRuntimeTransformation(new MainTransformationState("SSJ1"));
 TransformationBank.AddRuntimeTransformation(new MainTransformationState("SSJ2"));
 TransformationBank.AddRuntimeTransformation(new RuntimeTransformationState("Kaioken"));
-// 3. The local player.
+// The local player.
 var local = Players.NewUser(id, true, null);
-// 4. ProperSave starts loading.
+// ProperSave starts loading.
 if (Option("--load") is string load)
     Loading.Begin(SaveFile.Read(load));
-// 5. A client joins the host, which answers with its run's id.
+// A client joins the host, which answers with its run's id.
 uint runId = 1;
 NetworkClient client = null;
 if (Option("--join") is string joinPort)
@@ -89,7 +89,7 @@ NetworkServer.RegisterHandler(JoinMessageId, message =>
     Players.Spawn(Players.NewUser(join.id, false, message.conn), join.body, (int)join.training);
     message.conn.Send(JoinMessageId, new JoinMessage { netId = Run.instance.netId.Value });
 });
-// 6. The run starts and the local master spawns with its forms.
+// The run starts and the local master spawns with its forms.
 var run = Run.Begin(runId);
 var master = Players.Spawn(local, bodyName, training);
 foreach (var form in forms)
@@ -101,11 +101,11 @@ foreach (var form in forms)
     values.HasBeenUsed = values.IsAvailable = true;
     values.CalculateExpReqForNextLevel();
 }
-// 7. Loading ends; a host now listens.
+// Loading ends; a host now listens.
 Loading.End();
 if (Option("--host") is string hostPort)
     NetworkServer.Listen(int.Parse(hostPort));
-// 8. Frames.
+// The game plays its frames.
 var played = Stopwatch.StartNew();
 if (client != null)
 {
@@ -123,10 +123,10 @@ else
     for (int frame = 0; frame < 20; ++frame)
         Frame(false);
 }
-// 9. ProperSave saves.
+// ProperSave saves.
 if (Option("--save") is string save)
     SaveFile.Write(save);
-// 10. The local player's state.
+// The local player's state.
 for (int index = 0; index < TransformationBank.GetRuntimeTransformationsCount(); ++index)
 {
     var state = TransformationBank.GetRuntimeTransformationState(index);
@@ -135,7 +135,7 @@ for (int index = 0; index < TransformationBank.GetRuntimeTransformationsCount();
         Console.WriteLine($"form {state.GetName()} level {values.GetCurrentLevel()} exp {values.GetCurrentExp()} next {values.ExpReqForNextLevel} used {values.HasBeenUsed} available {values.IsAvailable}");
 }
 Console.WriteLine($"training {master.GetComponent<CustomDataHandler>().Get("TrainingWeight_TrainingValue", 0)} buff {BonusStatHandler.GetForBody(master.GetBody()).trainingDamageBonus} ki-regen-bonus {KiHandler.BonusKiRegen}");
-// 11. The run ends and the plug-in is destroyed.
+// The run ends and the plug-in is destroyed.
 UnityEngine.Object.Destroy(run.gameObject);
 UnityEngine.Object.Destroy(plugin.gameObject);
 return 0;
